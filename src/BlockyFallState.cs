@@ -1,0 +1,26 @@
+using UnityEngine;
+
+public class BlockyFallState : StateMachineBehaviour {
+	
+	private Entity entity;
+	private float lastDeadTime = -1;
+	private float deadTime = 3;
+	private bool isChangeState;
+	
+	public override void OnStateEnter (Animator animator, AnimatorStateInfo stateInfo, int layerIndex) {
+		entity = animator.GetComponent<Entity>();
+		isChangeState = false;
+		lastDeadTime = Time.time;
+		entity.StartFall ();
+	}
+	
+	public override void OnStateUpdate (Animator animator, AnimatorStateInfo stateInfo, int layerIndex) {
+		// Destroys the entity once, three seconds after the fall began; the flag blocks repeat
+		// calls on later frames.
+		if(Time.time > lastDeadTime  + deadTime && !isChangeState) {
+			isChangeState = true;
+			entity.DestroyEntity();
+		}
+		
+	}
+}

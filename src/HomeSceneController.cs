@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class HomeSceneController : MonoBehaviour 
+{
+	void Start()
+	{
+		Singleton<WidgetManager>.Instance.LoadHomeSceneComplete();
+	}
+}

@@ -1,0 +1,17 @@
+using UnityEngine;
+
+public class Key : Item {
+
+	/// <summary>
+	/// Runs on every enable, so a reused pooled key gets a fresh ModTile.
+	/// </summary>
+	public override void OnEnableProcess () {
+		modTile = new ModTile(10);
+	}
+
+	public override void OnLootProcess ()
+	{
+		ThePool.DestroyTileObject(gameObject);
+	}
+
+}

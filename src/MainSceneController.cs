@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class MainSceneController : MonoBehaviour 
+{
+	void Start()
+	{
+		Singleton<WidgetManager>.Instance.LoadMainSceneComplete();
+	}
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class PreMainSceneController : MonoBehaviour 
+{
+	void Start()
+	{
+		Singleton<WidgetManager>.Instance.LoadPreMainSceneComplete();
+	}
+}

@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class Sword : Item {
+
+	public override void OnEnableProcess () {
+		// Runs on every enable, so a reused pooled sword gets a fresh ModTile.
+		modTile = new ModTile(7);
+	}
+
+	public override void OnLootProcess ()
+	{
+		ThePool.DestroyTileObject(gameObject);
+	}
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class WeaponEntity : MonoBehaviour
+{
+	public ParticleSystem hitParticle;
+}
