@@ -1280,7 +1280,7 @@ public class DungeonGenerator : Singleton<DungeonGenerator>
     /// grounds go straight under containerRooms and get their world position, with z = row +
     /// startRow.
     /// </summary>
-    private IEnumerator BuildGameObject()
+    public IEnumerator BuildGameObject()
     {
         string corridorPoolName = "TileRoom";
         int chance = UnityEngine.Random.Range(0, 100);

@@ -1,0 +1,6 @@
+/// <summary>
+/// Mod tile ids that entities write on the cell they stand on.
+/// </summary>
+public enum EntityModTileType {
+	ArrowEntity = ModTile.MODTILE_ARROW
+}

@@ -1,0 +1,5 @@
+public enum FallGroundState {
+	UNACTIVE,
+	ACTIVE,
+	FALL
+}

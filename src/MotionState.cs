@@ -1,0 +1,8 @@
+public enum MotionState {
+	IDLE,
+	ROTATE,
+	MOVE,
+	ATTACK,
+	DEAD,
+	FALL
+}
