@@ -202,6 +202,7 @@ public class DungeonGenerator : Singleton<DungeonGenerator>
         this.startRow = dungeonData.startRow;
         this.listMeshCombineGo = dungeonData.listMeshCombineGo;
         this.exitGate = dungeonData.exitGate;
+        this.bottomPoint = null;
 
         string mapName = dungeonMapSet.listMapSet[UnityEngine.Random.Range(0, dungeonMapSet.listMapSet.Count)];
         string textMap = LoadTextFile(mapName);
@@ -272,7 +273,7 @@ public class DungeonGenerator : Singleton<DungeonGenerator>
             int.TryParse(splitArray[1], out mapHeight);
         }
 
-        int[,] arrayTile = new int[mapWidth, mapHeight];
+        int[,] arrayTile = new int[mapHeight, mapWidth];
 
         int row = 0;
         int col = 0;
@@ -661,6 +662,7 @@ public class DungeonGenerator : Singleton<DungeonGenerator>
                 // becomes plain corridor and the route stays open.
                 tiles[nextPathRow, nextPathCol].id = TILE_CORRIDOR;
             }
+            _dungeonData.bottomPoint = bottomPoint;
         }
     }
 

@@ -243,6 +243,7 @@ public class DungeonManager : Singleton<DungeonManager> {
 	}
 
 	private void OnFirstBuildCompleted(){
+		dungeonGenerator.dungeonBuilder.OnBuildCompleted -= OnFirstBuildCompleted;
 		preLoadAudioListener.enabled = false;
 		CreatePlayerEntity ();
 		Singleton<GameCamera>.Instance.playerEntity = playerEntity;

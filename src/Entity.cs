@@ -206,13 +206,13 @@ public class Entity : MonoBehaviour
 		if (isDead) {
 			if (dungeonManager.GetModTilesId ((int)correctPos.z, (int)correctPos.x) == entityModTileType)
 				dungeonManager.SetModTilesId ((int)correctPos.z, (int)correctPos.x, dungeonManager.GetOriginalModTileId ((int)correctPos.z, (int)correctPos.x));
-			if (dungeonManager.GetTileId ((int)correctPos.z, (int)correctPos.x) == entityId)
+			if (dungeonManager.GetIdTiles ((int)correctPos.z, (int)correctPos.x) == entityId)
 				dungeonManager.SetIdTiles ((int)correctPos.z, (int)correctPos.x, 0);
 
 			Vector3 moveGoal = correctPos + lastMoveDirection;
 			if (dungeonManager.GetModTilesId ((int)moveGoal.z, (int)moveGoal.x) == entityModTileType)
 				dungeonManager.SetModTilesId ((int)moveGoal.z, (int)moveGoal.x, dungeonManager.GetOriginalModTileId ((int)moveGoal.z, (int)moveGoal.x));
-			if (dungeonManager.GetTileId ((int)moveGoal.z, (int)moveGoal.x) == entityId)
+			if (dungeonManager.GetIdTiles ((int)moveGoal.z, (int)moveGoal.x) == entityId)
 				dungeonManager.SetIdTiles ((int)moveGoal.z, (int)moveGoal.x, 0);
 		}
 	}
@@ -341,7 +341,7 @@ public class Entity : MonoBehaviour
 		// Clear Id and Mod Tile
 		if (dungeonManager.GetModTilesId ((int)correctPos.z, (int)correctPos.x) == entityModTileType)
 			dungeonManager.SetModTilesId ((int)correctPos.z, (int)correctPos.x, dungeonManager.GetOriginalModTileId ((int)correctPos.z, (int)correctPos.x));
-		if (dungeonManager.GetTileId ((int)correctPos.z, (int)correctPos.x) == entityId)
+		if (dungeonManager.GetIdTiles ((int)correctPos.z, (int)correctPos.x) == entityId)
 			dungeonManager.SetIdTiles ((int)correctPos.z, (int)correctPos.x, 0);
 		ChangeMotionState (MotionState.DEAD);
 	}
@@ -368,7 +368,7 @@ public class Entity : MonoBehaviour
 		// Clear Id and Mod Tile
 		if (dungeonManager.GetModTilesId ((int)correctPos.z, (int)correctPos.x) == entityModTileType)
 			dungeonManager.SetModTilesId ((int)correctPos.z, (int)correctPos.x, dungeonManager.GetOriginalModTileId ((int)correctPos.z, (int)correctPos.x));
-		if (dungeonManager.GetTileId ((int)correctPos.z, (int)correctPos.x) == entityId)
+		if (dungeonManager.GetIdTiles ((int)correctPos.z, (int)correctPos.x) == entityId)
 			dungeonManager.SetIdTiles ((int)correctPos.z, (int)correctPos.x, 0);
 		ChangeMotionState (MotionState.FALL);
 	}

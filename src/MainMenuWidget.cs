@@ -32,6 +32,7 @@ public class MainMenuWidget : BaseWidget
 
 	public void RestoreInApp()
 	{
+		SoomlaStore.RestoreTransactions();
 	}
 
 	public void Play()

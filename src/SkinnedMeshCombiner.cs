@@ -91,12 +91,12 @@ public class SkinnedMeshCombiner : MonoBehaviour {
 		// Remaps each vertex's 0 to 1 UV into the atlas rect of its source mesh, using the stored
 		// vertex counts.
 		for (int j = 0 ; j < updatedUVs.Length; j++) { 
-			updatedUVs[j].x = Mathf.Lerp(packingResult[h].xMin, packingResult[h].xMax, atlasUVs[j].x); 
-			updatedUVs[j].y = Mathf.Lerp(packingResult[h].yMin, packingResult[h].yMax, atlasUVs[j].y); 
 			if (j >= vertexOffsets[h] + lastVertexOffset) { 
 				lastVertexOffset += vertexOffsets[h]; 
 				h++; 
 			} 
+			updatedUVs[j].x = Mathf.Lerp(packingResult[h].xMin, packingResult[h].xMax, atlasUVs[j].x); 
+			updatedUVs[j].y = Mathf.Lerp(packingResult[h].yMin, packingResult[h].yMax, atlasUVs[j].y); 
 		} 
 
 		//Assign the new texture, shader, uv, bones, boneweights and bindposes to the new mesh
