@@ -1,0 +1,48 @@
+// Shared test base: each test runs the console host on fresh saved data, one test at a time
+// (the engine stand-in is one world per process).
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public abstract class GameTest : IDisposable
+{
+	protected GameHost host = new GameHost();
+	protected readonly string dataPath = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+
+	protected GameTest()
+	{
+		Directory.CreateDirectory(dataPath);
+		Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", dataPath);
+		Environment.SetEnvironmentVariable("DATA_PATH", dataPath);
+		host.Start();
+	}
+
+	protected UserManager User { get { return Singleton<UserManager>.Instance; } }
+	protected DungeonManager Dungeon { get { return Singleton<DungeonManager>.Instance; } }
+	protected PlayerEntity Player { get { return Dungeon.playerEntity; } }
+
+	/// <summary>The program started again on the same saved data.</summary>
+	protected void Restart()
+	{
+		host = new GameHost();
+		host.Start();
+	}
+
+	/// <summary>Main menu Play, then frames until the first floor has its player.</summary>
+	protected void Play()
+	{
+		Assert.Null(host.Press("Play"));
+		for(int i = 0; i < 300 && host.Game() == null; i++)
+			Engine.Step();
+		Assert.NotNull(host.Game());
+	}
+
+	public void Dispose()
+	{
+		Engine.Reset();
+		try { Directory.Delete(dataPath, true); } catch (IOException) { }
+	}
+}
