@@ -17,26 +17,18 @@ namespace GooglePlayGames {
 	public class PlayGamesPlatform : ISocialPlatform {
 		// Board id -> every reported score, kept like a server for the whole process.
 		static readonly Dictionary<string, List<long>> boards = new Dictionary<string, List<long>>();
-		static PlayGamesPlatform instance;
 
 		static PlayGamesPlatform () {
-			Engine.OnReset += () => { boards.Clear(); instance = null; };
+			Engine.OnReset += () => boards.Clear();
 		}
 
 		readonly PlayGamesLocalUser user = new PlayGamesLocalUser();
 		string defaultBoardId;
 
-		public static PlayGamesPlatform Instance {
-			get {
-				if (instance == null) instance = new PlayGamesPlatform();
-				return instance;
-			}
-		}
-
 		public static PlayGamesPlatform Activate () {
-			instance = new PlayGamesPlatform();
-			Social.Active = instance;
-			return instance;
+			PlayGamesPlatform platform = new PlayGamesPlatform();
+			Social.Active = platform;
+			return platform;
 		}
 
 		public ILocalUser localUser { get { return user; } }

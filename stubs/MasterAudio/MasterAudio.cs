@@ -4,7 +4,6 @@ using UnityEngine;
 
 namespace DarkTonic.MasterAudio {
 	public class GroupBus {
-		public string busName;
 		public bool isMuted;
 	}
 
@@ -25,7 +24,7 @@ namespace DarkTonic.MasterAudio {
 		public static GroupBus GrabBusByName (string busName) {
 			GroupBus bus;
 			if (!buses.TryGetValue(busName, out bus)) {
-				bus = new GroupBus { busName = busName };
+				bus = new GroupBus();
 				buses[busName] = bus;
 			}
 			return bus;

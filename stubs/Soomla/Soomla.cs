@@ -8,13 +8,7 @@ namespace Soomla.Store {
 	}
 
 	public class PurchaseWithMarket : PurchaseType {
-		public string ProductId;
-		public double Price;
-
-		public PurchaseWithMarket (string productId, double price) {
-			ProductId = productId;
-			Price = price;
-		}
+		public PurchaseWithMarket (string productId, double price) { }
 	}
 
 	public class PurchasableVirtualItem {
@@ -22,15 +16,9 @@ namespace Soomla.Store {
 		internal static readonly Dictionary<string, PurchasableVirtualItem> defined = new Dictionary<string, PurchasableVirtualItem>();
 
 		public string ItemId;
-		public string Name;
-		public string Description;
-		public PurchaseType PurchaseType;
 
 		public PurchasableVirtualItem (string name, string description, string itemId, PurchaseType purchaseType) {
-			Name = name;
-			Description = description;
 			ItemId = itemId;
-			PurchaseType = purchaseType;
 			defined[itemId] = this;
 		}
 
@@ -76,7 +64,7 @@ namespace Soomla.Store {
 		// Nothing is ever sold: the purchase is cancelled on a later frame.
 		public static void BuyItem (string itemId) {
 			PurchasableVirtualItem item = PurchasableVirtualItem.Find(itemId);
-			StoreLater.Run(() => StoreEvents.MarketPurchaseCancelled(item));
+			Engine.Schedule(() => StoreEvents.MarketPurchaseCancelled(item));
 		}
 
 		public static int GetItemBalance (string itemId) {
@@ -95,32 +83,7 @@ namespace Soomla.Store {
 		public static void StopIabServiceInBg () { }
 
 		public static void RestoreTransactions () {
-			StoreLater.Run(() => StoreEvents.RestoreTransactionsFinished(true));
-		}
-	}
-
-	// Runs queued store callbacks in its Update on a frame after they were queued.
-	internal class StoreLater : MonoBehaviour {
-		static StoreLater runner;
-		static readonly List<KeyValuePair<int, Action>> queue = new List<KeyValuePair<int, Action>>();
-
-		static StoreLater () {
-			Engine.OnReset += () => { queue.Clear(); runner = null; };
-		}
-
-		internal static void Run (Action action) {
-			if (runner == null) {
-				GameObject go = new GameObject("StoreLater");
-				DontDestroyOnLoad(go);
-				runner = go.AddComponent<StoreLater>();
-			}
-			queue.Add(new KeyValuePair<int, Action>(Time.frameCount, action));
-		}
-
-		void Update () {
-			List<KeyValuePair<int, Action>> due = queue.FindAll(e => e.Key < Time.frameCount);
-			queue.RemoveAll(e => e.Key < Time.frameCount);
-			foreach (KeyValuePair<int, Action> e in due) e.Value();
+			Engine.Schedule(() => StoreEvents.RestoreTransactionsFinished(true));
 		}
 	}
 }

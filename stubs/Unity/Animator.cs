@@ -12,7 +12,7 @@ namespace UnityEngine
 
 		public AnimatorStateDef AddState(string name, float length = 0f, string next = null, params StateMachineBehaviour[] behaviours)
 		{
-			AnimatorStateDef s = new AnimatorStateDef { name = name, length = length, next = next,
+			AnimatorStateDef s = new AnimatorStateDef { length = length, next = next,
 				behaviours = new List<StateMachineBehaviour>(behaviours ?? new StateMachineBehaviour[0]), events = new List<AnimationEvent>() };
 			states[name] = s;
 			if (defaultState == null) defaultState = name;
@@ -22,7 +22,6 @@ namespace UnityEngine
 
 	public class AnimatorStateDef
 	{
-		public string name;
 		public float length;
 		public string next;
 		public List<StateMachineBehaviour> behaviours;
@@ -40,13 +39,7 @@ namespace UnityEngine
 		public string functionName;
 	}
 
-	public struct AnimatorStateInfo
-	{
-		internal string stateName;
-		public float length;
-		public float normalizedTime;
-		public bool IsName(string name) { return name == stateName; }
-	}
+	public struct AnimatorStateInfo { }
 
 	public class StateMachineBehaviour : ScriptableObject
 	{
@@ -58,8 +51,8 @@ namespace UnityEngine
 	public class Animator : Behaviour
 	{
 		[SerializeField] RuntimeAnimatorController controller;
-		readonly Dictionary<string, bool> bools = new Dictionary<string, bool>();
 		readonly Dictionary<string, int> ints = new Dictionary<string, int>();
+		readonly Dictionary<string, bool> bools = new Dictionary<string, bool>();
 		// This animator's own copies of the controller's behaviours, per state.
 		readonly Dictionary<AnimatorStateDef, StateMachineBehaviour[]> copies = new Dictionary<AnimatorStateDef, StateMachineBehaviour[]>();
 		AnimatorStateDef current;
@@ -69,12 +62,10 @@ namespace UnityEngine
 
 		public RuntimeAnimatorController runtimeAnimatorController
 		{
-			get { return controller; }
 			set { controller = value; copies.Clear(); current = null; started = false; pending = null; }
 		}
 
 		public void SetBool(string name, bool value) { bools[name] = value; }
-		public bool GetBool(string name) { return bools.TryGetValue(name, out bool v) && v; }
 		public void SetInteger(string name, int value) { ints[name] = value; }
 		public int GetInteger(string name) { return ints.TryGetValue(name, out int v) ? v : 0; }
 		// A trigger moves to the state of that name at the next update; one naming no state is dropped.
@@ -87,16 +78,9 @@ namespace UnityEngine
 			if (controller != null && controller.states.ContainsKey(stateName)) pending = stateName;
 			else Debug.LogWarning("Animator.Play: no state named " + stateName);
 		}
-		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) { return Info(); }
 
 		internal override void EngineEnable() { started = false; }
 		internal override void EngineDisable() { pending = null; }
-
-		AnimatorStateInfo Info()
-		{
-			float length = current == null ? 0f : current.length;
-			return new AnimatorStateInfo { stateName = current?.name, length = length, normalizedTime = length > 0 ? stateTime / length : stateTime };
-		}
 
 		StateMachineBehaviour[] Behaviours(AnimatorStateDef s)
 		{
@@ -117,7 +101,7 @@ namespace UnityEngine
 			stateTime = 0f;
 			foreach (StateMachineBehaviour b in Behaviours(s))
 			{
-				b.OnStateEnter(this, Info(), 0);
+				b.OnStateEnter(this, new AnimatorStateInfo(), 0);
 				if (!isActiveAndEnabled || current != s) return;
 			}
 		}
@@ -128,7 +112,7 @@ namespace UnityEngine
 			if (s == null) return;
 			foreach (StateMachineBehaviour b in Behaviours(s))
 			{
-				b.OnStateExit(this, Info(), 0);
+				b.OnStateExit(this, new AnimatorStateInfo(), 0);
 				if (!isActiveAndEnabled || current != s) return;
 			}
 		}
@@ -160,7 +144,7 @@ namespace UnityEngine
 			if (s == null) return;
 			foreach (StateMachineBehaviour b in Behaviours(s))
 			{
-				b.OnStateUpdate(this, Info(), 0);
+				b.OnStateUpdate(this, new AnimatorStateInfo(), 0);
 				if (!isActiveAndEnabled || current != s) return;
 			}
 			float prev = stateTime;

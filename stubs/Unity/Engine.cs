@@ -21,8 +21,8 @@ namespace UnityEngine
 		static readonly List<KeyValuePair<int, Action>> scheduled = new List<KeyValuePair<int, Action>>();
 		static readonly Dictionary<string, Action> scenes = new Dictionary<string, Action>();
 		internal static readonly Dictionary<string, Object> resources = new Dictionary<string, Object>();
-		internal static string pendingScene, activeScene = "";
-		internal static double time, unscaledTime;
+		internal static string pendingScene;
+		internal static double time;
 		internal static float timeScale = 1f;
 		internal static int frameCount;
 		static bool dirty;
@@ -42,8 +42,8 @@ namespace UnityEngine
 			objects.Clear(); assets.Clear(); behaviours.Clear(); animators.Clear(); coroutines.Clear();
 			destroyQueue.Clear(); scheduled.Clear(); scenes.Clear(); resources.Clear();
 			Resources.Clear();
-			pendingScene = null; activeScene = "";
-			time = unscaledTime = 0; timeScale = 1f; frameCount = 0;
+			pendingScene = null;
+			time = 0; timeScale = 1f; frameCount = 0;
 			Input.Release();
 			PlayerPrefs.Drop();
 			Social.Active = null;
@@ -87,7 +87,6 @@ namespace UnityEngine
 		{
 			Input.BeginFrame();
 			time += FrameTime * timeScale;
-			unscaledTime += FrameTime;
 			frameCount++;
 
 			int n = behaviours.Count;
@@ -143,7 +142,6 @@ namespace UnityEngine
 				pendingScene = null;
 				foreach (GameObject go in objects.ToArray())
 					if (go.transform.parentT == null && !go.keep) DestroyNow(go);
-				activeScene = scene;
 				scenes[scene]();
 				FlushDestroy();
 			}
@@ -374,7 +372,7 @@ namespace UnityEngine
 
 		// ---- Instantiate ----
 
-		internal static Object Clone(Object original, Vector3? position, Quaternion? rotation, Transform parent)
+		internal static Object Clone(Object original, Vector3? position, Quaternion? rotation)
 		{
 			if (!Object.Alive(original)) throw new ArgumentException("The Object you want to instantiate is null.");
 			GameObject src = original as GameObject ?? (original as Component)?.gameObject;
@@ -383,18 +381,8 @@ namespace UnityEngine
 			GameObject root = CloneTree(src, map, null);
 			root.name = src.name + "(Clone)";
 			Transform st = src.transform, rt = root.transform;
-			if (parent != null)
-			{
-				rt.parentT = parent;
-				parent.children.Add(rt);
-				rt.lpos = position ?? st.lpos;
-				rt.lrot = rotation ?? st.lrot;
-			}
-			else
-			{
-				rt.lpos = position ?? st.position;
-				rt.lrot = rotation ?? st.rotation;
-			}
+			rt.lpos = position ?? st.position;
+			rt.lrot = rotation ?? st.rotation;
 			foreach (KeyValuePair<Object, Object> kv in map)
 			{
 				if (!(kv.Key is Component c) || c is Transform) continue;

@@ -4,9 +4,9 @@ using System.IO;
 
 namespace UnityEngine
 {
-	public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
-	public enum FilterMode { Point, Bilinear, Trilinear }
-	public enum TextureWrapMode { Repeat, Clamp }
+	public enum TextureFormat { ARGB32 = 5 }
+	public enum FilterMode { Point, Bilinear }
+	public enum TextureWrapMode { Clamp }
 
 	public class Texture : Object
 	{
@@ -32,7 +32,6 @@ namespace UnityEngine
 			x = Mathf.Clamp(x, 0, width - 1); y = Mathf.Clamp(y, 0, height - 1);
 			return pixels[y * width + x];
 		}
-		public Color[] GetPixels() { return (Color[])pixels.Clone(); }
 		public void SetPixels(Color[] colors) { System.Array.Copy(colors, pixels, System.Math.Min(colors.Length, pixels.Length)); }
 		public void Apply() { }
 
@@ -92,13 +91,12 @@ namespace UnityEngine
 	public struct BoneWeight
 	{
 		public int boneIndex0, boneIndex1, boneIndex2, boneIndex3;
-		public float weight0, weight1, weight2, weight3;
+		public float weight0;
 	}
 
 	public struct CombineInstance
 	{
 		public Mesh mesh;
-		public int subMeshIndex;
 		public Matrix4x4 transform;
 	}
 
@@ -107,55 +105,37 @@ namespace UnityEngine
 	{
 		Vector3[] verts = new Vector3[0];
 		Vector2[] uvs = new Vector2[0];
-		int[] tris = new int[0];
 		BoneWeight[] weights = new BoneWeight[0];
-		Matrix4x4[] poses = new Matrix4x4[0];
 
 		public Vector3[] vertices { get { return (Vector3[])verts.Clone(); } set { verts = (Vector3[])value.Clone(); } }
 		public Vector2[] uv { get { return (Vector2[])uvs.Clone(); } set { uvs = (Vector2[])value.Clone(); } }
-		public int[] triangles { get { return (int[])tris.Clone(); } set { tris = (int[])value.Clone(); } }
 		public BoneWeight[] boneWeights { get { return (BoneWeight[])weights.Clone(); } set { weights = (BoneWeight[])value.Clone(); } }
-		public Matrix4x4[] bindposes { get { return (Matrix4x4[])poses.Clone(); } set { poses = (Matrix4x4[])value.Clone(); } }
+		public Matrix4x4[] bindposes { get; set; }
 		public int vertexCount { get { return verts.Length; } }
 		public int subMeshCount { get; set; } = 1;
-		public Bounds bounds { get; set; }
 
-		// Joins the meshes' vertices, uvs, bone weights and triangles in order (vertices moved by each transform).
+		// Joins the meshes' vertices, uvs and bone weights in order (vertices moved by each transform).
 		public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes = true, bool useMatrices = true)
 		{
 			List<Vector3> v = new List<Vector3>();
 			List<Vector2> u = new List<Vector2>();
 			List<BoneWeight> b = new List<BoneWeight>();
-			List<int> t = new List<int>();
 			foreach (CombineInstance ci in combine)
 			{
 				Mesh m = ci.mesh;
 				if (m == null) continue;
-				int offset = v.Count;
 				foreach (Vector3 p in m.verts) v.Add(useMatrices ? ci.transform.MultiplyPoint3x4(p) : p);
 				for (int i = 0; i < m.verts.Length; i++)
 				{
 					u.Add(i < m.uvs.Length ? m.uvs[i] : Vector2.zero);
 					b.Add(i < m.weights.Length ? m.weights[i] : new BoneWeight());
 				}
-				foreach (int i in m.tris) t.Add(i + offset);
 			}
-			verts = v.ToArray(); uvs = u.ToArray(); weights = b.ToArray(); tris = t.ToArray();
+			verts = v.ToArray(); uvs = u.ToArray(); weights = b.ToArray();
 			subMeshCount = mergeSubMeshes ? 1 : combine.Length;
-			RecalculateBounds();
 		}
 
-		public void RecalculateBounds()
-		{
-			if (verts.Length == 0) { bounds = new Bounds(); return; }
-			Vector3 min = verts[0], max = verts[0];
-			foreach (Vector3 p in verts)
-			{
-				min = new Vector3(Mathf.Min(min.x, p.x), Mathf.Min(min.y, p.y), Mathf.Min(min.z, p.z));
-				max = new Vector3(Mathf.Max(max.x, p.x), Mathf.Max(max.y, p.y), Mathf.Max(max.z, p.z));
-			}
-			bounds = new Bounds((min + max) * 0.5f, max - min);
-		}
+		public void RecalculateBounds() { } // bounds are not kept: nothing here culls or renders
 	}
 
 	public class Shader : Object
@@ -165,10 +145,8 @@ namespace UnityEngine
 
 	public class Material : Object
 	{
-		public Shader shader;
 		public Texture mainTexture;
-		public Material(Shader shader) { this.shader = shader; name = shader != null ? shader.name : ""; }
-		public Material(Material source) { shader = source.shader; mainTexture = source.mainTexture; name = source.name; }
+		public Material(Shader shader) { name = shader != null ? shader.name : ""; }
 	}
 
 	public class Renderer : Component

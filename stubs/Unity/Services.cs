@@ -10,9 +10,7 @@ namespace UnityEngine
 	public static class Time
 	{
 		public static float time { get { return (float)Engine.time; } }
-		public static float unscaledTime { get { return (float)Engine.unscaledTime; } }
 		public static float deltaTime { get { return Engine.FrameTime * Engine.timeScale; } }
-		public static float unscaledDeltaTime { get { return Engine.FrameTime; } }
 		public static float timeScale { get { return Engine.timeScale; } set { Engine.timeScale = value; } }
 		public static int frameCount { get { return Engine.frameCount; } }
 	}
@@ -28,21 +26,15 @@ namespace UnityEngine
 		public static Vector3 mousePosition { get { return position; } }
 		public static bool GetMouseButton(int button) { return button == 0 && now; }
 		public static bool GetMouseButtonDown(int button) { return button == 0 && now && !before; }
-		public static bool GetMouseButtonUp(int button) { return button == 0 && !now && before; }
 	}
 
 	public static class Debug
 	{
-		public static event Action<Exception> OnException;
 		public static void Log(object message) { Console.Out.WriteLine("[log] " + message); }
 		public static void LogWarning(object message) { Console.Out.WriteLine("[log] " + message); }
 		public static void LogError(object message) { Console.Out.WriteLine("[log] " + message); }
 		// Exceptions thrown by game code inside the frame are caught and reported here, as Unity does.
-		public static void LogException(Exception exception)
-		{
-			Console.Error.WriteLine("[exception] " + exception);
-			OnException?.Invoke(exception);
-		}
+		public static void LogException(Exception exception) { Console.Error.WriteLine("[exception] " + exception); }
 	}
 
 	public static class Application
@@ -100,14 +92,9 @@ namespace UnityEngine
 		static T Get<T>(string key, T defaultValue) { return Values.TryGetValue(key, out object v) && v is T t ? t : defaultValue; }
 
 		public static int GetInt(string key, int defaultValue = 0) { return Get(key, defaultValue); }
-		public static float GetFloat(string key, float defaultValue = 0f) { return Get(key, defaultValue); }
 		public static string GetString(string key, string defaultValue = "") { return Get(key, defaultValue); }
 		public static void SetInt(string key, int value) { Values[key] = value; }
-		public static void SetFloat(string key, float value) { Values[key] = value; }
 		public static void SetString(string key, string value) { Values[key] = value ?? ""; }
-		public static bool HasKey(string key) { return Values.ContainsKey(key); }
-		public static void DeleteKey(string key) { Values.Remove(key); }
-		public static void DeleteAll() { Values.Clear(); }
 		public static void Save()
 		{
 			Store s = new Store();
@@ -129,7 +116,6 @@ namespace UnityEngine
 		internal static void Clear() { loaded.Clear(); }
 
 		public static T Load<T>(string path) where T : Object { return Load(path, typeof(T)) as T; }
-		public static Object Load(string path) { return Load(path, typeof(Object)); }
 		public static Object Load(string path, Type systemTypeInstance)
 		{
 			Type type = systemTypeInstance ?? typeof(Object);
@@ -150,11 +136,6 @@ namespace UnityEngine
 
 namespace UnityEngine.SceneManagement
 {
-	public struct Scene
-	{
-		public string name { get; internal set; }
-	}
-
 	public static class SceneManager
 	{
 		// Takes effect at the end of the frame: every object not kept by DontDestroyOnLoad goes, then the host's builder runs.
@@ -163,7 +144,6 @@ namespace UnityEngine.SceneManagement
 			if (!Engine.HasScene(sceneName)) { Debug.LogError("Scene '" + sceneName + "' is not registered"); return; }
 			Engine.pendingScene = sceneName;
 		}
-		public static Scene GetActiveScene() { return new Scene { name = Engine.activeScene }; }
 	}
 }
 
@@ -172,7 +152,6 @@ namespace UnityEngine.SocialPlatforms
 	public interface ILocalUser
 	{
 		void Authenticate(Action<bool> callback);
-		bool authenticated { get; }
 	}
 
 	public interface ISocialPlatform
@@ -193,7 +172,6 @@ namespace UnityEngine
 		sealed class Offline : ISocialPlatform, ILocalUser
 		{
 			public ILocalUser localUser { get { return this; } }
-			public bool authenticated { get { return false; } }
 			public void Authenticate(Action<bool> callback) { callback?.Invoke(false); }
 			public void ReportScore(long score, string board, Action<bool> callback) { callback?.Invoke(false); }
 			public void ShowLeaderboardUI() { }
@@ -208,7 +186,7 @@ namespace UnityEngine
 
 namespace UnityEngine.Advertisements
 {
-	public enum ShowResult { Failed, Skipped, Finished }
+	public enum ShowResult { Finished }
 
 	public class ShowOptions
 	{
