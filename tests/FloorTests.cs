@@ -214,7 +214,7 @@ public class FloorTests : GameTest
 	[Fact]
 	public void NoAdsContinuesFreeAndExitsWithoutInterstitial()
 	{
-		Soomla.Store.StoreInventory.GiveItem(WonderDungeonIAPAsset.NO_ADS_LTVG.ItemId, 1);
+		OwnNoAds();
 		Play();
 		Fall();
 		WaitForResult();

@@ -1,7 +1,10 @@
 // Shared test base: each test runs the console host on fresh saved data, one test at a time
 // (the engine stand-in is one world per process).
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
+using Soomla.Store;
 using UnityEngine;
 using Xunit;
 
@@ -29,6 +32,13 @@ public abstract class GameTest : IDisposable
 	{
 		host = new GameHost();
 		host.Start();
+	}
+
+	/// <summary>Tests only: the no-ads item owned, written into the store stand-in's private balance table.</summary>
+	protected static void OwnNoAds()
+	{
+		FieldInfo field = typeof(StoreInventory).GetField("balances", BindingFlags.NonPublic | BindingFlags.Static);
+		((Dictionary<string, int>)field.GetValue(null))[WonderDungeonIAPAsset.NO_ADS_LTVG.ItemId] = 1;
 	}
 
 	/// <summary>Main menu Play, then frames until the first floor has its player.</summary>

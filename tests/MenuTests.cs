@@ -136,7 +136,7 @@ public class MenuTests : GameTest
 	[Fact]
 	public void GiftWithNoAdsIsFreeWithoutAnAd()
 	{
-		StoreInventory.GiveItem(WonderDungeonIAPAsset.NO_ADS_LTVG.ItemId, 1);
+		OwnNoAds();
 		Assert.Null(host.Press("CharacterSelect"));
 		Assert.Null(host.Press("Back"));
 		MainMenuWidget menu = host.Widget<MainMenuWidget>();

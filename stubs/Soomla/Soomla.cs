@@ -71,11 +71,6 @@ namespace Soomla.Store {
 			int balance;
 			return balances.TryGetValue(itemId, out balance) ? balance : 0;
 		}
-
-		// For tests only: the store never gives anything by itself.
-		public static void GiveItem (string itemId, int amount) {
-			balances[itemId] = GetItemBalance(itemId) + amount;
-		}
 	}
 
 	public static class SoomlaStore {
