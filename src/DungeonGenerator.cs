@@ -278,9 +278,9 @@ public class DungeonGenerator : Singleton<DungeonGenerator>
         int row = 0;
         int col = 0;
         int startIndex = 2;
-        // Splits on '\n' only. Trim drops any '\r', and the first two lines, which are the header,
-        // are skipped.
-        foreach (string item in input.Split('\n'))
+        // The same non-empty lines as the header read, so a blank or last empty line is no row. The
+        // first two lines, which are the header, are skipped.
+        foreach (string item in splitArray)
         {
             if (startIndex > 0)
             {
@@ -413,7 +413,7 @@ public class DungeonGenerator : Singleton<DungeonGenerator>
     {
         this._dungeonData = dungeonData;
         dungeonData.ResetTiles(MAP_HEIGHT, MAP_WIDTH);
-        this.currentLv = 10;
+        this.currentLv = currentLv;
         this.lastExit = lastExit;
 
         quadTree = new QuadTree(new AABB(new XY((float)MAP_WIDTH / 2, (float)MAP_HEIGHT / 2), new XY((float)MAP_WIDTH / 2, (float)MAP_HEIGHT / 2)));
@@ -1700,7 +1700,7 @@ public class DungeonGenerator : Singleton<DungeonGenerator>
     public void TextureToFile(Texture2D t, string filename)
     {
         byte[] bytes = t.EncodeToPNG();
-        FileStream stream = new FileStream(Application.dataPath + "/Resources/Generated/" + filename + ".png", FileMode.OpenOrCreate, FileAccess.ReadWrite);
+        FileStream stream = new FileStream(Application.dataPath + "/Resources/Generated/" + filename + ".png", FileMode.Create, FileAccess.ReadWrite);
         stream.Write(bytes, 0, bytes.Length);
         stream.Close();
     }

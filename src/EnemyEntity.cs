@@ -129,7 +129,7 @@ public class EnemyEntity : Entity
 	private void SetPathList (List<Vector3> path)
 	{
 		if (path == null)
-			return;
+			path = new List<Vector3> ();
 		
 		listPath.Clear ();
 		listPath = path;

@@ -44,6 +44,7 @@ public class GamePlayWidget : BaseWidget
 	private int continueTime;
 	private int continueAmount;
 	private int wantedCoin;
+	private Coroutine countSecondsCoroutine;
 
 	private bool isHideTutorial;
 
@@ -210,7 +211,7 @@ public class GamePlayWidget : BaseWidget
 		}
 		userManager.SaveUserData();
 		resultGo.SetActive(true);
-		StartCoroutine(CountSeconds());
+		countSecondsCoroutine = StartCoroutine(CountSeconds());
 	}
 
 	public void HideGameResult()
@@ -255,6 +256,10 @@ public class GamePlayWidget : BaseWidget
 
 	void Continue()
 	{
+		// This result's countdown ends here, so it can't run on into the next result; what its end
+		// hid, the first continue's options, is hidden now.
+		StopCoroutine(countSecondsCoroutine);
+		continueWithAdGo.SetActive(false);
 		continueAmount ++;
 		if(Singleton<DungeonManager>.Instance.isBonusDungeon)
 		{

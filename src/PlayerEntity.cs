@@ -30,6 +30,11 @@ public class PlayerEntity : Entity
 		Singleton<TouchManager>.Instance.OnDrag += OnSetMoveDirection;
 	}
 
+	void OnDisable ()
+	{
+		Singleton<TouchManager>.Instance.OnDrag -= OnSetMoveDirection;
+	}
+
 	private void CreateBlocky (BlockyObject blockyObj)
 	{
 		string path = "Blockys/" + blockyObj.blockyData.blockyName;

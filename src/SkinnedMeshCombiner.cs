@@ -49,12 +49,15 @@ public class SkinnedMeshCombiner : MonoBehaviour {
 			// these are added to the uv's which all bone's share
 			if (smri.material.mainTexture != null) { 
 				textureList.Add(smri.GetComponent<Renderer>().material.mainTexture as Texture2D); 
-			} 
+			} else {
+				// A mesh without a texture still takes an atlas rect, so the rects keep the mesh order.
+				textureList.Add(Texture2D.whiteTexture);
+			}
 			CombineInstance ci = new CombineInstance(); 
 			ci.mesh = smri.sharedMesh; 
 			// Each mesh's vertex count, used below to pick the atlas rect for its vertices.
 			vertexOffsets[i] = ci.mesh.vertexCount; 
-			ci.transform = smri.transform.localToWorldMatrix; 
+			ci.transform = transform.worldToLocalMatrix * smri.transform.localToWorldMatrix; 
 			combineInstanceList.Add(ci); 
 			// Destroy is deferred to the end of the frame, so the shared meshes are still readable
 			// for the combine below.
@@ -64,8 +67,9 @@ public class SkinnedMeshCombiner : MonoBehaviour {
 
 		List<Matrix4x4> poses = new List<Matrix4x4>(); 
 		for (int i=0; i < boneList.Count; i++) {
-			// One bind pose per bone, in the same order as boneList and the shifted bone weights.
-			poses.Add(boneList[i].worldToLocalMatrix * transform.worldToLocalMatrix); 
+			// One bind pose per bone, in the same order as boneList and the shifted bone weights:
+			// from this object's space, where the combined vertices are, into the bone's.
+			poses.Add(boneList[i].worldToLocalMatrix * transform.localToWorldMatrix); 
 		} 
 
 		// Combine the skinned meshes

@@ -57,6 +57,28 @@ public class GeneratorTests : GameTest
 		Assert.True(a == null && b == null);
 	}
 
+	[Fact]
+	public void SkinnedMeshCombinerUnderMovedRootBindsBonesAndGivesUntexturedMeshItsOwnRect()
+	{
+		GameObject root = new GameObject("Body");
+		Transform bone = new GameObject("bone").transform;
+		bone.parent = root.transform;
+		bone.localPosition = new Vector3(0, 1, 0);
+		SkinnedPart(root, Vector3.zero, 8, 8, Color.red, new[] { bone }, new[] { 0, 0 }).GetComponent<SkinnedMeshRenderer>().material.mainTexture = null;
+		SkinnedPart(root, new Vector3(5, 0, 0), 8, 8, Color.green, new[] { bone }, new[] { 0, 0, 0 });
+		root.transform.position = new Vector3(1, 2, 3);
+		root.AddComponent<SkinnedMeshCombiner>();
+		Engine.Step();
+
+		SkinnedMeshRenderer renderer = root.GetComponent<SkinnedMeshRenderer>();
+		Mesh mesh = renderer.sharedMesh;
+		Assert.Equal(new Vector3(5.5f, -0.25f, 0), mesh.bindposes[0].MultiplyPoint3x4(mesh.vertices[4]));
+		Texture2D atlas = (Texture2D)renderer.sharedMaterial.mainTexture;
+		Vector2[] uv = mesh.uv;
+		for (int i = 0; i < 5; i++)
+			Assert.Equal(i < 2 ? Color.white : Color.green, atlas.GetPixel((int)(uv[i].x * atlas.width), (int)(uv[i].y * atlas.height)));
+	}
+
 	static GameObject SkinnedPart(GameObject root, Vector3 position, int width, int height, Color color, Transform[] bones, int[] boneIndices)
 	{
 		GameObject part = new GameObject("part");
@@ -121,6 +143,22 @@ public class GeneratorTests : GameTest
 			XY bottom = data.bottomPoint;
 			Assert.NotNull(bottom);
 			Assert.True(bottom.y == data.enter.y || (bottom.x == lastExit.x && bottom.y < data.enter.y));
+		}
+	}
+
+	[Fact]
+	public void QuadtreeFloorObstaclesFollowTheFloorLevel()
+	{
+		Play();
+		DungeonGenerator generator = Dungeon.dungeonGenerator;
+		DungeonData data = new DungeonData { dungeonContainer = new GameObject("floor") };
+		for (int n = 0; n < 5; n++)
+		{
+			Thread.Sleep(3);
+			generator.StartGenerateDungeon(data, 1, 24, new XY(5, 23));
+			Tile[] tiles = data.tiles.Cast<Tile>().ToArray();
+			Assert.DoesNotContain(tiles, t => t.id == Tile.TILE_FIREGRID);
+			Assert.InRange(tiles.Count(t => t.id == Tile.TILE_PRICKER), 0, 4);
 		}
 	}
 

@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Linq;
 using DarkTonic.MasterAudio;
 using UnityEngine;
@@ -39,6 +41,17 @@ public class PlayTests : GameTest
 		Assert.Same(Player, GameCamera.Instance.playerEntity);
 		Assert.Null(host.Widget<LoadingWidget>());
 		Assert.NotNull(host.Widget<GamePlayWidget>());
+	}
+
+	[Fact]
+	public void FirstFloorMapWithBlankLinesAndLastNewlineBuildsTheSameFloor()
+	{
+		string map = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "TextAssets", "0_Map.txt"));
+		Engine.RegisterResource("TextAssets/0_Map", new TextAsset(map.Replace("\n", "\n\n") + "\n"));
+		Play();
+		Assert.Equal(Tile.TILE_EXIT, Dungeon.GetTileId(23, 2));
+		Assert.Equal(Tile.TILE_ENTER, Dungeon.GetTileId(16, 5));
+		AssertAt(5, 16, Player);
 	}
 
 	[Fact]

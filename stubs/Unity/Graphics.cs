@@ -23,6 +23,10 @@ namespace UnityEngine
 
 		public Texture2D(int width, int height) { Resize(width, height); }
 		public Texture2D(int width, int height, TextureFormat format, bool mipmap) : this(width, height) { }
+		public static Texture2D whiteTexture
+		{
+			get { Texture2D t = new Texture2D(4, 4); System.Array.Fill(t.pixels, Color.white); return t; }
+		}
 
 		void Resize(int w, int h) { width = w; height = h; pixels = new Color[w * h]; }
 

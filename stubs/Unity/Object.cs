@@ -202,6 +202,11 @@ namespace UnityEngine
 			Engine.Advance(c);
 			return c;
 		}
+		public void StopCoroutine(Coroutine routine)
+		{
+			routine.done = true;
+			routines.Remove(routine);
+		}
 		public void StopAllCoroutines()
 		{
 			if (routines == null) return;
