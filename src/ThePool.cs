@@ -17,9 +17,8 @@ public class ThePool : Singleton<ThePool> {
 
 	public Entity CreateEntity (string entityName) {
 		// Objects come out at the origin, unrotated; callers place them afterwards.
-		GameObject bb8 = EasyObjectPool.instance.GetObjectFromPool(entityName, Vector3.zero, Quaternion.identity);
-		Entity thePlayer = bb8.GetComponent<Entity>();
-		return thePlayer;
+		GameObject entityGo = EasyObjectPool.instance.GetObjectFromPool(entityName, Vector3.zero, Quaternion.identity);
+		return entityGo.GetComponent<Entity>();
 	}
 
 	public void ReturnEntity (Entity entity) {
@@ -27,8 +26,8 @@ public class ThePool : Singleton<ThePool> {
 	}
 
 	public PlayerEntity CreatePlayerEntityFromPool() {
-		GameObject bb8 = EasyObjectPool.instance.GetObjectFromPool(playerPoolName, Vector3.zero, Quaternion.identity);
-		PlayerEntity thePlayer = bb8.GetComponent<PlayerEntity>();
+		GameObject playerGo = EasyObjectPool.instance.GetObjectFromPool(playerPoolName, Vector3.zero, Quaternion.identity);
+		PlayerEntity thePlayer = playerGo.GetComponent<PlayerEntity>();
 		// Only a PlayerEntity is remembered; without one the object is still taken from the pool
 		// and null is returned.
 		if(thePlayer)
@@ -43,21 +42,21 @@ public class ThePool : Singleton<ThePool> {
 	}
 
 	public EnemyEntity CreateEnemyEntityFromPool() {
-		GameObject bb8 = EasyObjectPool.instance.GetObjectFromPool(enemyPoolName, Vector3.zero, Quaternion.identity);
-		EnemyEntity thePlayer = bb8.GetComponent<EnemyEntity>();
+		GameObject enemyGo = EasyObjectPool.instance.GetObjectFromPool(enemyPoolName, Vector3.zero, Quaternion.identity);
+		EnemyEntity enemy = enemyGo.GetComponent<EnemyEntity>();
 		// Enemies stay tracked until returned through ReturnEnemyEntityToPool.
-		if(thePlayer)
-			listEnemyEntity.Add(thePlayer);
-		return thePlayer;
+		if(enemy)
+			listEnemyEntity.Add(enemy);
+		return enemy;
 	}
 
 	public EnemyEntity CreateEnemyEntityFromPool(int number) {
 		// Numbered pools are named Enemy followed by the number, e.g. 3 gives Enemy3.
-		GameObject bb8 = EasyObjectPool.instance.GetObjectFromPool(enemyPoolName+number, Vector3.zero, Quaternion.identity);
-		EnemyEntity thePlayer = bb8.GetComponent<EnemyEntity>();
-		if(thePlayer)
-			listEnemyEntity.Add(thePlayer);
-		return thePlayer;
+		GameObject enemyGo = EasyObjectPool.instance.GetObjectFromPool(enemyPoolName+number, Vector3.zero, Quaternion.identity);
+		EnemyEntity enemy = enemyGo.GetComponent<EnemyEntity>();
+		if(enemy)
+			listEnemyEntity.Add(enemy);
+		return enemy;
 	}
 
 	public void ReturnEnemyEntityToPool(EnemyEntity enemy) {
