@@ -92,7 +92,7 @@ public class DungeonGenerator : Singleton<DungeonGenerator>
         {
             for (int col = 0; col < MAP_WIDTH; col++)
             {
-                tiles[row, col] = new Tile(0);
+                tiles[row, col] = new Tile(TILE_EMPTY);
             }
         }
 

@@ -279,7 +279,7 @@ public class DungeonManager : Singleton<DungeonManager> {
 			for (int j = 0; j < mapWidth; j++) {
 				// The cell is built before its id is computed, because GetOriginalModTileId reads
 				// the cell's current mod id for tile ids 6, 7, 9, 10, 11 and 12.
-				modTiles[i, j] = new ModTile (0);
+				modTiles[i, j] = new ModTile (ModTile.MODTILE_EMPTY);
 				modTiles [i, j].id = GetOriginalModTileId (i + GetLastCreateDungeonStartRow(), j);
 			}
 		}
@@ -291,57 +291,57 @@ public class DungeonManager : Singleton<DungeonManager> {
 	/// other id gives 0.
 	/// </summary>
 	public int GetOriginalModTileId(int row, int col){
-		int val = 0;
-		if (GetTileId(row, col) == 1 || GetTileId(row, col) == 3) {
-			val = 1;
-		} else if (GetTileId(row, col) == 4) {
-			val = 4;
-		} else if (GetTileId(row, col) == 5) {
-			val = 5;
-		} else if (GetTileId(row, col) == 6) {
-			if (GetModTilesId (row, col) == 2) {
-				val = 2;
+		int val = ModTile.MODTILE_EMPTY;
+		if (GetTileId(row, col) == Tile.TILE_ROOM || GetTileId(row, col) == Tile.TILE_CORRIDOR) {
+			val = ModTile.MODTILE_GROUND;
+		} else if (GetTileId(row, col) == Tile.TILE_ENTER) {
+			val = ModTile.MODTILE_ENTER;
+		} else if (GetTileId(row, col) == Tile.TILE_EXIT) {
+			val = ModTile.MODTILE_EXIT;
+		} else if (GetTileId(row, col) == Tile.TILE_PRICKER) {
+			if (GetModTilesId (row, col) == ModTile.MODTILE_TRAP_PRICKER) {
+				val = ModTile.MODTILE_TRAP_PRICKER;
 			} else {
-				val = 1;
+				val = ModTile.MODTILE_GROUND;
 			}
-		} else if (GetTileId(row, col) == 7) {
-			if (GetModTilesId (row, col) == 3) {
-				val = 3;
+		} else if (GetTileId(row, col) == Tile.TILE_FIREGRID) {
+			if (GetModTilesId (row, col) == ModTile.MODTILE_TRAP_FIREGRID) {
+				val = ModTile.MODTILE_TRAP_FIREGRID;
 			} else {
-				val = 1;
+				val = ModTile.MODTILE_GROUND;
 			}
-		} else if (GetTileId(row, col) == 9) {
-			if (GetModTilesId (row, col) == 6) {
-				val = 6;
+		} else if (GetTileId(row, col) == Tile.TILE_COIN) {
+			if (GetModTilesId (row, col) == ModTile.MODTILE_ITEM_COIN) {
+				val = ModTile.MODTILE_ITEM_COIN;
 			} else {
-				val = 1;
+				val = ModTile.MODTILE_GROUND;
 			}
-		} else if (GetTileId(row, col) == 10) {
-			if (GetModTilesId (row, col) == 7) {
-				val = 7;
+		} else if (GetTileId(row, col) == Tile.TILE_SWORD) {
+			if (GetModTilesId (row, col) == ModTile.MODTILE_ITEM_SWORD) {
+				val = ModTile.MODTILE_ITEM_SWORD;
 			} else {
-				val = 1;
+				val = ModTile.MODTILE_GROUND;
 			}
-		} else if (GetTileId(row, col) == 11) {
-			if (GetModTilesId (row, col) == 10) {
-				val = 10;
+		} else if (GetTileId(row, col) == Tile.TILE_KEY) {
+			if (GetModTilesId (row, col) == ModTile.MODTILE_ITEM_KEY) {
+				val = ModTile.MODTILE_ITEM_KEY;
 			} else {
-				val = 1;
+				val = ModTile.MODTILE_GROUND;
 			}
-		} else if (GetTileId(row, col) == 12) {
-			if (GetModTilesId (row, col) == 11) {
-				val = 11;
+		} else if (GetTileId(row, col) == Tile.TILE_GEM) {
+			if (GetModTilesId (row, col) == ModTile.MODTILE_ITEM_GEM) {
+				val = ModTile.MODTILE_ITEM_GEM;
 			} else {
-				val = 1;
+				val = ModTile.MODTILE_GROUND;
 			}
-		} else if (GetTileId(row, col) == 2) {
-			val = 8;
-		} else if (GetTileId(row, col) == 8 || GetTileId(row, col) == 14) {
-			val = 9;
-		} else if (GetTileId(row, col) == 13) {
-			val = 1;
-		} else if (GetTileId(row, col) == 16) {
-			val = 1;
+		} else if (GetTileId(row, col) == Tile.TILE_WALL) {
+			val = ModTile.MODTILE_WALL;
+		} else if (GetTileId(row, col) == Tile.TILE_PILLAR || GetTileId(row, col) == Tile.TILE_FIRE_PILLAR) {
+			val = ModTile.MODTILE_PILLAR;
+		} else if (GetTileId(row, col) == Tile.TILE_FALL_GROUND) {
+			val = ModTile.MODTILE_GROUND;
+		} else if (GetTileId(row, col) == Tile.TILE_COIN_ON_FALLGROUND) {
+			val = ModTile.MODTILE_GROUND;
 		}
 		return val;
 	}
@@ -405,7 +405,7 @@ public class DungeonManager : Singleton<DungeonManager> {
 		while (!isCreated && numTry < maxTries) {
 			int row = Random.Range (0 + GetCurrentDungeonStartRow(), mapHeight + GetCurrentDungeonStartRow());
 			int column = Random.Range (0, mapWidth);
-			if (GetModTilesId(row, column) == 1 && row < exitRow) {
+			if (GetModTilesId(row, column) == ModTile.MODTILE_GROUND && row < exitRow) {
 				EnemyEntity enemy = thePool.CreateEnemyEntityFromPool ((int)GetCurrentDungeonData ().dungeonType);
 				enemy.Init (row, column);
 				listEnemyEntity.Add (enemy);
@@ -441,20 +441,20 @@ public class DungeonManager : Singleton<DungeonManager> {
 	}
 
 	public bool IsPassable(int row, int col, bool hasKey){
-		bool isPassable =  GetModTilesId (row, col) == 1
-			|| GetModTilesId (row, col) == 4
-			|| GetModTilesId (row, col) == 3
-			|| GetModTilesId (row, col) == 6
-			|| GetModTilesId (row, col) == 7
-			|| GetModTilesId (row, col) == 10
-			|| GetModTilesId (row, col) == 11
-			|| GetModTilesId (row, col) == 0;
+		bool isPassable =  GetModTilesId (row, col) == ModTile.MODTILE_GROUND
+			|| GetModTilesId (row, col) == ModTile.MODTILE_ENTER
+			|| GetModTilesId (row, col) == ModTile.MODTILE_TRAP_FIREGRID
+			|| GetModTilesId (row, col) == ModTile.MODTILE_ITEM_COIN
+			|| GetModTilesId (row, col) == ModTile.MODTILE_ITEM_SWORD
+			|| GetModTilesId (row, col) == ModTile.MODTILE_ITEM_KEY
+			|| GetModTilesId (row, col) == ModTile.MODTILE_ITEM_GEM
+			|| GetModTilesId (row, col) == ModTile.MODTILE_EMPTY;
 		// A closed gate (mod id 5) with a key, past the floor's first row, spends the key and
 		// opens the gate but still reports blocked. Passing happens on a later call, once
 		// isExitGateOpen is set, so calling this can change game state.
-		if (GetModTilesId (row, col) == 5 && isExitGateOpen) {
+		if (GetModTilesId (row, col) == ModTile.MODTILE_EXIT && isExitGateOpen) {
 			isPassable = true;
-		} else if(GetModTilesId (row, col) == 5 && hasKey && row  > GetCurrentDungeonStartRow ()){
+		} else if(GetModTilesId (row, col) == ModTile.MODTILE_EXIT && hasKey && row  > GetCurrentDungeonStartRow ()){
 			Singleton<UserManager>.Instance.SetKey (false);
 			GetExitGate ().Open ();
 			isExitGateOpen = true;
@@ -476,9 +476,9 @@ public class DungeonManager : Singleton<DungeonManager> {
 			return;
 		isExitGateOpen = false;
 		GetExitGate ().Close ();
-		// Marks the cell one row before the exit as 8, which IsPassable treats as blocked, so the
+		// Marks the cell one row before the exit as a wall, which IsPassable treats as blocked, so the
 		// finished floor cannot be re-entered.
-		SetModTilesId ((int)GetCurrentDungeonData ().exit.y - 1 + GetCurrentDungeonStartRow(), (int)GetCurrentDungeonData ().exit.x, 8);
+		SetModTilesId ((int)GetCurrentDungeonData ().exit.y - 1 + GetCurrentDungeonStartRow(), (int)GetCurrentDungeonData ().exit.x, ModTile.MODTILE_WALL);
 		// Compared before the increment, this means the bonus floor is being left. The check
 		// further down, after the increment, means it is being entered.
 		if (passDungeonCount == lastBonusDungeonCount) {

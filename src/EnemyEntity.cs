@@ -13,8 +13,8 @@ public class EnemyEntity : Entity
 	{
 		moveSpeed = Random.Range (3f, 5.5f);
 		moveDirection = Vector3.zero;
-		entityModTileType = -2;
-		targetModTileType = -1;
+		entityModTileType = ModTile.MODTILE_ENEMY;
+		targetModTileType = ModTile.MODTILE_PLAYER;
 		hasWeapon = true;
 		listPath = new List<Vector3> ();
 		isStartFindPath = false;
@@ -41,9 +41,9 @@ public class EnemyEntity : Entity
 
 	public override void OnMoved (int movedModTileId)
 	{
-		if (movedModTileId == 3)
+		if (movedModTileId == ModTile.MODTILE_TRAP_FIREGRID)
 			Dead (true);
-		else if (movedModTileId == 0)
+		else if (movedModTileId == ModTile.MODTILE_EMPTY)
 			Fall ();
 	}
 
@@ -56,7 +56,7 @@ public class EnemyEntity : Entity
 
 	public override void OnTrapped (Trap trap)
 	{
-		if (trap.modTile.id == 2 || trap.modTile.id == 3)
+		if (trap.modTile.id == ModTile.MODTILE_TRAP_PRICKER || trap.modTile.id == ModTile.MODTILE_TRAP_FIREGRID)
 			Dead (true);
 	}
 

@@ -59,8 +59,8 @@ public class FallGround : MonoBehaviour
 	public void StartFall ()
 	{
 		animator.SetBool ("IsFall", true);
-		dungeonManager.SetTileId ((int)correctPos.z, (int)correctPos.x, 0);
-		dungeonManager.SetModTilesId ((int)correctPos.z, (int)correctPos.x, 0);
+		dungeonManager.SetTileId ((int)correctPos.z, (int)correctPos.x, Tile.TILE_EMPTY);
+		dungeonManager.SetModTilesId ((int)correctPos.z, (int)correctPos.x, ModTile.MODTILE_EMPTY);
 
 		int entityId = dungeonManager.GetIdTiles ((int)correctPos.z, (int)correctPos.x);
 						

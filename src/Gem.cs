@@ -6,7 +6,7 @@ public class Gem : Item {
 	/// Runs on every enable, so a reused pooled gem gets a fresh ModTile.
 	/// </summary>
 	public override void OnEnableProcess () {
-		modTile = new ModTile(11);
+		modTile = new ModTile(ModTile.MODTILE_ITEM_GEM);
 	}
 
 	public override void OnLootProcess ()

@@ -6,7 +6,7 @@ public class Key : Item {
 	/// Runs on every enable, so a reused pooled key gets a fresh ModTile.
 	/// </summary>
 	public override void OnEnableProcess () {
-		modTile = new ModTile(10);
+		modTile = new ModTile(ModTile.MODTILE_ITEM_KEY);
 	}
 
 	public override void OnLootProcess ()

@@ -25,8 +25,8 @@ public class PlayerEntity : Entity
 		moveSpeed = 4f;
 		moveDirection = Vector3.zero;
 		rotateTf.transform.localEulerAngles = new Vector3 (0, 180f, 0);
-		entityModTileType = -1;
-		targetModTileType = -2;
+		entityModTileType = ModTile.MODTILE_PLAYER;
+		targetModTileType = ModTile.MODTILE_ENEMY;
 		Singleton<TouchManager>.Instance.OnDrag += OnSetMoveDirection;
 	}
 
@@ -68,11 +68,11 @@ public class PlayerEntity : Entity
 
 	public override void OnMoved (int movedModTileId)
 	{
-		if (movedModTileId == 3)
+		if (movedModTileId == ModTile.MODTILE_TRAP_FIREGRID)
 			Dead ();
-		else if (movedModTileId == 0)
+		else if (movedModTileId == ModTile.MODTILE_EMPTY)
 			Fall ();
-		else if (movedModTileId == 5) {
+		else if (movedModTileId == ModTile.MODTILE_EXIT) {
 			hasKey = false;
 			dungeonManager.CloseExitGate ();
 		}
@@ -105,15 +105,15 @@ public class PlayerEntity : Entity
 	public override void OnLootItem (Item item)
 	{
 		item.OnLoot ();
-		if (item.modTile.id == 7) {
+		if (item.modTile.id == ModTile.MODTILE_ITEM_SWORD) {
 			MasterAudio.PlaySound3DAtVector3AndForget ("GetSword", correctPos);
 			EquipWeapon (item.modTile.id);
-		} else if (item.modTile.id == 10) {
+		} else if (item.modTile.id == ModTile.MODTILE_ITEM_KEY) {
 			MasterAudio.PlaySound3DAtVector3AndForget ("GetKey", correctPos);
 			Instantiate (collectCoinParticle, new Vector3 (item.correctPos.x, item.correctPos.y + 0.2f, item.correctPos.z), Quaternion.identity);
 			hasKey = true;
 			userManager.SetKey (true);
-		} else if (item.modTile.id == 6) {
+		} else if (item.modTile.id == ModTile.MODTILE_ITEM_COIN) {
 			MasterAudio.PlaySound3DAtVector3AndForget ("CollectCoin", correctPos);
 			Instantiate (collectCoinParticle, new Vector3 (item.correctPos.x, item.correctPos.y + 0.2f, item.correctPos.z), Quaternion.identity);
 			userManager.AddCoin (1);
@@ -122,7 +122,7 @@ public class PlayerEntity : Entity
 
 	public override void OnTrapped (Trap trap)
 	{
-		if (trap.modTile.id == 2 || trap.modTile.id == 3)
+		if (trap.modTile.id == ModTile.MODTILE_TRAP_PRICKER || trap.modTile.id == ModTile.MODTILE_TRAP_FIREGRID)
 			Dead ();
 	}
 
@@ -153,7 +153,7 @@ public class PlayerEntity : Entity
 
 	private void EquipWeapon (int weaponModTileId)
 	{
-		if (weaponModTileId == 7) {
+		if (weaponModTileId == ModTile.MODTILE_ITEM_SWORD) {
 			hasWeapon = true;
 			userManager.AddWeapon (1);
 			weaponGo.SetActive (true);
