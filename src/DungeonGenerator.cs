@@ -144,8 +144,7 @@ public class DungeonGenerator : Singleton<DungeonGenerator>
             for (int col = 0; col < 11; col++)
             {
                 int tileId = arrayTile[row, col];
-                Tile tile = new Tile(tileId);
-                tiles[row, col] = tile;
+                tiles[row, col] = new Tile(tileId);
             }
         }
 
@@ -224,8 +223,7 @@ public class DungeonGenerator : Singleton<DungeonGenerator>
                     exit = new XY(col, row);
                     dungeonData.exit = exit;
                 }
-                Tile tile = new Tile(tileId);
-                tiles[row, col] = tile;
+                tiles[row, col] = new Tile(tileId);
             }
         }
 
@@ -335,7 +333,6 @@ public class DungeonGenerator : Singleton<DungeonGenerator>
         this.startRow = dungeonData.startRow;
         this.listMeshCombineGo = dungeonData.listMeshCombineGo;
         this.exitGate = dungeonData.exitGate;
-        this.bottomPoint = dungeonData.bottomPoint;
         // Cleared so the road to the previous level records this level's first hit.
         this.bottomPoint = null;
         // Seed the random number generator.
@@ -425,7 +422,6 @@ public class DungeonGenerator : Singleton<DungeonGenerator>
         this.startRow = dungeonData.startRow;
         this.listMeshCombineGo = dungeonData.listMeshCombineGo;
         this.exitGate = dungeonData.exitGate;
-        this.bottomPoint = dungeonData.bottomPoint;
         this.bottomPoint = null;
 
         // Seed the random number generator.
@@ -596,8 +592,7 @@ public class DungeonGenerator : Singleton<DungeonGenerator>
     /// </summary>
     private void GenerateEnter(ref XY aEnter)
     {
-        int roomIndex = rooms.Count - 1;
-        Room room = rooms[roomIndex];
+        Room room = rooms[rooms.Count - 1];
         enter = new XY((int)room.boundary.center.x, (int)room.boundary.center.y);
         aEnter = enter;
         tiles[(int)aEnter.y, (int)aEnter.x].id = TILE_ENTER;
@@ -672,8 +667,7 @@ public class DungeonGenerator : Singleton<DungeonGenerator>
     /// </summary>
     private void GenerateExit(ref XY aExit)
     {
-        int roomIndex = 0;
-        Room room = rooms[roomIndex];
+        Room room = rooms[0];
         exit = new XY((int)room.boundary.TopLeft().x + 2, (int)room.boundary.TopLeft().y);
         aExit = exit;
         tiles[(int)exit.y, (int)exit.x].id = TILE_EXIT;
@@ -719,8 +713,7 @@ public class DungeonGenerator : Singleton<DungeonGenerator>
         {
             maxOfObstacle = addLevel + maxAtFirstLv;
         }
-        int max = Mathf.Min(maxOfObstacle, maxThatNeverOver);
-        return max;
+        return Mathf.Min(maxOfObstacle, maxThatNeverOver);
     }
 
     private void GeneratePrickers()
@@ -820,13 +813,11 @@ public class DungeonGenerator : Singleton<DungeonGenerator>
             if (tiles[row, col].id == TILE_ROOM &&
                 !HasBlockTileAdjunction(row, col))
             {
-                {
-                    listTileData.RemoveAt(index);
-                    tiles[row, col].id = TILE_PILLAR;
-                    generatedObstacle++;
-                    continueCount = 0;
-                    continue;
-                }
+                listTileData.RemoveAt(index);
+                tiles[row, col].id = TILE_PILLAR;
+                generatedObstacle++;
+                continueCount = 0;
+                continue;
             }
 
             continueCount++;
@@ -853,13 +844,11 @@ public class DungeonGenerator : Singleton<DungeonGenerator>
             if (tiles[row, col].id == TILE_ROOM &&
                 !HasBlockTileAdjunction(row, col))
             {
-                {
-                    listTileData.RemoveAt(index);
-                    tiles[row, col].id = TILE_FIRE_PILLAR;
-                    generatedObstacle++;
-                    continueCount = 0;
-                    continue;
-                }
+                listTileData.RemoveAt(index);
+                tiles[row, col].id = TILE_FIRE_PILLAR;
+                generatedObstacle++;
+                continueCount = 0;
+                continue;
             }
 
             continueCount++;
@@ -883,13 +872,11 @@ public class DungeonGenerator : Singleton<DungeonGenerator>
             if (tiles[row, col].id == TILE_CORRIDOR ||
                 tiles[row, col].id == TILE_ROOM)
             {
-                {
-                    listTileData.RemoveAt(index);
-                    tiles[row, col].id = TILE_COIN;
-                    generatedObstacle++;
-                    continueCount = 0;
-                    continue;
-                }
+                listTileData.RemoveAt(index);
+                tiles[row, col].id = TILE_COIN;
+                generatedObstacle++;
+                continueCount = 0;
+                continue;
             }
             continueCount++;
         }
@@ -946,13 +933,11 @@ public class DungeonGenerator : Singleton<DungeonGenerator>
             if (tiles[row, col].id == TILE_CORRIDOR ||
                 tiles[row, col].id == TILE_ROOM)
             {
-                {
-                    listTileData.RemoveAt(index);
-                    tiles[row, col].id = TILE_COIN;
-                    generatedObstacle++;
-                    continueCount = 0;
-                    continue;
-                }
+                listTileData.RemoveAt(index);
+                tiles[row, col].id = TILE_COIN;
+                generatedObstacle++;
+                continueCount = 0;
+                continue;
             }
             continueCount++;
         }
@@ -978,13 +963,11 @@ public class DungeonGenerator : Singleton<DungeonGenerator>
             if (tiles[row, col].id == TILE_CORRIDOR ||
                 tiles[row, col].id == TILE_ROOM)
             {
-                {
-                    listTileData.RemoveAt(index);
-                    tiles[row, col].id = TILE_GEM;
-                    generatedObstacle++;
-                    continueCount = 0;
-                    continue;
-                }
+                listTileData.RemoveAt(index);
+                tiles[row, col].id = TILE_GEM;
+                generatedObstacle++;
+                continueCount = 0;
+                continue;
             }
             continueCount++;
         }
@@ -1007,13 +990,11 @@ public class DungeonGenerator : Singleton<DungeonGenerator>
             if (tiles[row, col].id == TILE_CORRIDOR ||
                 tiles[row, col].id == TILE_ROOM)
             {
-                {
-                    listTileData.RemoveAt(index);
-                    tiles[row, col].id = TILE_SWORD;
-                    generatedObstacle++;
-                    continueCount = 0;
-                    continue;
-                }
+                listTileData.RemoveAt(index);
+                tiles[row, col].id = TILE_SWORD;
+                generatedObstacle++;
+                continueCount = 0;
+                continue;
             }
             continueCount++;
         }
@@ -1039,13 +1020,11 @@ public class DungeonGenerator : Singleton<DungeonGenerator>
             if (tiles[row, col].id == TILE_CORRIDOR ||
                 tiles[row, col].id == TILE_ROOM)
             {
-                {
-                    listTileData.RemoveAt(index);
-                    tiles[row, col].id = TILE_SWORD;
-                    generatedObstacle++;
-                    continueCount = 0;
-                    continue;
-                }
+                listTileData.RemoveAt(index);
+                tiles[row, col].id = TILE_SWORD;
+                generatedObstacle++;
+                continueCount = 0;
+                continue;
             }
             continueCount++;
         }
@@ -1102,13 +1081,11 @@ public class DungeonGenerator : Singleton<DungeonGenerator>
             {
                 if (!HasBlockTileAdjunction(row, col))
                 {
-                    {
-                        listTileData.RemoveAt(index);
-                        tiles[row, col].id = TILE_EMPTY;
-                        generatedObstacle++;
-                        continueCount = 0;
-                        continue;
-                    }
+                    listTileData.RemoveAt(index);
+                    tiles[row, col].id = TILE_EMPTY;
+                    generatedObstacle++;
+                    continueCount = 0;
+                    continue;
                 }
             }
             continueCount++;
@@ -1137,13 +1114,11 @@ public class DungeonGenerator : Singleton<DungeonGenerator>
             {
                 if (!HasBlockTileAdjunction(row, col))
                 {
-                    {
-                        listTileData.RemoveAt(index);
-                        tiles[row, col].id = TILE_FALL_GROUND;
-                        generatedObstacle++;
-                        continueCount = 0;
-                        continue;
-                    }
+                    listTileData.RemoveAt(index);
+                    tiles[row, col].id = TILE_FALL_GROUND;
+                    generatedObstacle++;
+                    continueCount = 0;
+                    continue;
                 }
             }
             continueCount++;
@@ -1316,7 +1291,7 @@ public class DungeonGenerator : Singleton<DungeonGenerator>
                 }
                 else if (tileId == TILE_ENTER)
                 {
-                    GameObject go = ThePool.CreateTileObject("TileEnter", row, col, container.transform);
+                    ThePool.CreateTileObject("TileEnter", row, col, container.transform);
                     ThePool.CreateTileObject(corridorPoolName, row, col, container.transform);
                 }
                 else if (tileId == TILE_EXIT)
@@ -1339,11 +1314,11 @@ public class DungeonGenerator : Singleton<DungeonGenerator>
                 }
                 else if (tileId == TILE_PILLAR)
                 {
-                    GameObject go = ThePool.CreateTileObject("TilePillar", row, col, container.transform);
+                    ThePool.CreateTileObject("TilePillar", row, col, container.transform);
                 }
                 else if (tileId == TILE_FIRE_PILLAR)
                 {
-                    GameObject go = ThePool.CreateTileObject("TileFirePillar", row, col, container.transform);
+                    ThePool.CreateTileObject("TileFirePillar", row, col, container.transform);
                 }
                 else if (tileId == TILE_COIN)
                 {
@@ -1449,7 +1424,7 @@ public class DungeonGenerator : Singleton<DungeonGenerator>
                     }
                     else if (tileId == TILE_ENTER)
                     {
-                        GameObject go = ThePool.CreateTileObject("TileEnter", row, col, container.transform);
+                        ThePool.CreateTileObject("TileEnter", row, col, container.transform);
                         ThePool.CreateTileObject(corridorPoolName, row, col, container.transform);
                     }
                     else if (tileId == TILE_EXIT)
@@ -1471,11 +1446,11 @@ public class DungeonGenerator : Singleton<DungeonGenerator>
                     }
                     else if (tileId == TILE_PILLAR)
                     {
-                        GameObject go = ThePool.CreateTileObject("TilePillar", row, col, container.transform);
+                        ThePool.CreateTileObject("TilePillar", row, col, container.transform);
                     }
                     else if (tileId == TILE_FIRE_PILLAR)
                     {
-                        GameObject go = ThePool.CreateTileObject("TileFirePillar", row, col, container.transform);
+                        ThePool.CreateTileObject("TileFirePillar", row, col, container.transform);
                     }
                     else if (tileId == TILE_COIN)
                     {

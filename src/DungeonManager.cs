@@ -108,8 +108,7 @@ public class DungeonManager : Singleton<DungeonManager> {
 	}
 	private int GetRealRow(int row){
 		// Row inside the floor: row 50 gives 50 mod 24 = 2.
-		int returnVal = mod (row,  mapHeight);
-		return returnVal;
+		return mod (row,  mapHeight);
 	}
 	private int GetRealCol(int col){
 		// Negative columns clamp to 0. There is no upper clamp, so col must stay below mapWidth or
@@ -159,7 +158,7 @@ public class DungeonManager : Singleton<DungeonManager> {
 		createDungeonIndex = mod(createDungeonIndex, listDungeonData.Count);
 	}
 	private DungeonData GetCurrentDungeonData(){
-		return listDungeonData [(currentDungeonIndex)];
+		return listDungeonData [currentDungeonIndex];
 	}
 	private DungeonData GetPreviousCreateDungeonData(){
 		// The slot just before createDungeonIndex, i.e. the floor created most recently; index 0
@@ -216,15 +215,15 @@ public class DungeonManager : Singleton<DungeonManager> {
 		return dungeonData.startRow;
 	}
 	public int GetCurrentDungeonStartRow(){
-		DungeonData dungeonData = listDungeonData[(currentDungeonIndex)];
+		DungeonData dungeonData = listDungeonData[currentDungeonIndex];
 		return dungeonData.startRow;
 	}
 	public XY GetCurrentDungeonBottomPoint(){
-		DungeonData dungeonData = listDungeonData[(currentDungeonIndex)];
+		DungeonData dungeonData = listDungeonData[currentDungeonIndex];
 		return dungeonData.bottomPoint;
 	}
 	public ExitGate GetExitGate(){
-		DungeonData dungeonData = listDungeonData[(currentDungeonIndex)];
+		DungeonData dungeonData = listDungeonData[currentDungeonIndex];
 		return dungeonData.exitGate;
 	}
 
@@ -248,7 +247,7 @@ public class DungeonManager : Singleton<DungeonManager> {
 		CreatePlayerEntity ();
 		Singleton<GameCamera>.Instance.playerEntity = playerEntity;
 		Singleton<GameCamera>.Instance.Init ();
-		DungeonData dungeonData = listDungeonData[(currentDungeonIndex)];
+		DungeonData dungeonData = listDungeonData[currentDungeonIndex];
 		CreatePathfinder (dungeonData.modTiles);
 		CreateEnviParticle ();
 		Singleton<WidgetManager>.Instance.CloseLoadingWidget ();
@@ -261,7 +260,7 @@ public class DungeonManager : Singleton<DungeonManager> {
 		if (enviParticle != null) {
 			DestroyObject (enviParticle.gameObject);
 		}
-		DungeonData dungeonData = listDungeonData[(currentDungeonIndex)];
+		DungeonData dungeonData = listDungeonData[currentDungeonIndex];
 		// Indexed by dungeonType (0 to 2); a null entry leaves the floor without particles.
 		ParticleSystem particle = listEnviParticle [(int)dungeonData.dungeonType];
 		if (particle != null) {
@@ -385,7 +384,7 @@ public class DungeonManager : Singleton<DungeonManager> {
 	}
 	public Vector3 GetPlayerEntityStartPoint(){
 		DungeonData dungeonData = GetCurrentDungeonData ();
-		return new Vector3 (GetCurrentDungeonData().enter.x, 0f, GetCurrentDungeonData().enter.y);
+		return new Vector3 (dungeonData.enter.x, 0f, dungeonData.enter.y);
 	}
 	public void DestroyPlayerEntity(){
 		if(dictMapEntityId.ContainsKey(playerEntity.entityId))
@@ -487,7 +486,7 @@ public class DungeonManager : Singleton<DungeonManager> {
 		passDungeonCount++;
 		currentDungeonIndex++;
 		currentDungeonIndex = mod (currentDungeonIndex, listDungeonData.Count);
-		DungeonData dungeonData = listDungeonData[(currentDungeonIndex)];
+		DungeonData dungeonData = listDungeonData[currentDungeonIndex];
 		CreatePathfinder (dungeonData.modTiles);
 		CreateEnviParticle ();
 

@@ -38,7 +38,7 @@ public class GameCenterManager : Singleton<GameCenterManager> {
 			}
 			else {
 				// Keeping the failed score lets the next successful sign-in retry the upload.
-				Singleton<UserManager>.Instance.SetHighScoreKeeper((long)score);
+				Singleton<UserManager>.Instance.SetHighScoreKeeper(score);
 				Debug.Log("Report Score failed");
 			}
 		});

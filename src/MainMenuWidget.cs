@@ -157,8 +157,7 @@ public class MainMenuWidget : BaseWidget
 	IEnumerator CountDown(TimeSpan remainTimeSpan)
 	{
 		TimeSpan oneSecTimeSpan = TimeSpan.FromSeconds(1);
-		string timeString = string.Empty;
-		timeString =  string.Format("{0:00}:{1:00}:{2:00}", remainTimeSpan.Hours, remainTimeSpan.Minutes, remainTimeSpan.Seconds);
+		string timeString = string.Format("{0:00}:{1:00}:{2:00}", remainTimeSpan.Hours, remainTimeSpan.Minutes, remainTimeSpan.Seconds);
 		
 		giftTimeLabel1.text = timeString;
 		giftTimeLabel2.text = timeString;
