@@ -39,7 +39,7 @@ public class SimpleDungeonGenerator : Singleton<SimpleDungeonGenerator> {
 		// Sorting sets which consecutive pairs of rooms get joined by corridors.
 		SortRooms();
 
-		GenerateCollidors();
+		GenerateCorridors();
 
 		CreateRooms();
 
@@ -140,7 +140,7 @@ public class SimpleDungeonGenerator : Singleton<SimpleDungeonGenerator> {
 	/// Manhattan distance between integer centres; returns null when there is no other room or
 	/// every room is 1000 or more away.
 	/// </summary>
-	private SimpleRoom FindClosetRoom (SimpleRoom room) {
+	private SimpleRoom FindClosestRoom (SimpleRoom room) {
 			
 		int x = room.x + room.w/2;
 		int z = room.z + room.l/2;
@@ -176,7 +176,7 @@ public class SimpleDungeonGenerator : Singleton<SimpleDungeonGenerator> {
 	/// <summary>
 	/// Joins each room to the next in sorted order, so n rooms get n-1 corridors.
 	/// </summary>
-	private void GenerateCollidors () {
+	private void GenerateCorridors () {
 
 		for (int i = 0; i < listRoom.Count - 1; i++) {
 			

@@ -8,25 +8,25 @@ public class SkinnedMeshCombiner : MonoBehaviour {
 	/// texture and material.
 	/// </summary>
 	void Start () {
-		SkinnedMeshRenderer[] meshFilters = GetComponentsInChildren<SkinnedMeshRenderer>(); 
+		SkinnedMeshRenderer[] skinnedMeshRenderers = GetComponentsInChildren<SkinnedMeshRenderer>(); 
 		List<Transform> boneList = new List<Transform>(); 
 		List<BoneWeight> weightList = new List<BoneWeight>(); 
 		List<CombineInstance> combineInstanceList = new List<CombineInstance>(); 
 		List<Texture2D> textureList = new List<Texture2D>(); 
 
 		int numberSubMeshes = 0; 
-		foreach (SkinnedMeshRenderer smr in meshFilters) { 
+		foreach (SkinnedMeshRenderer smr in skinnedMeshRenderers) { 
 			numberSubMeshes += smr.sharedMesh.subMeshCount; 
 		} 
-		int[] vertexOffsets = new int[numberSubMeshes]; 
+		int[] vertexCounts = new int[numberSubMeshes]; 
 		int boneOffset = 0; 
 
-		for (int i = 0; i < meshFilters.Length; i++) { 
-			SkinnedMeshRenderer smri = meshFilters[i];
+		for (int i = 0; i < skinnedMeshRenderers.Length; i++) { 
+			SkinnedMeshRenderer smri = skinnedMeshRenderers[i];
 
-			BoneWeight[] bones = smri.sharedMesh.boneWeights; 
+			BoneWeight[] boneWeights = smri.sharedMesh.boneWeights; 
 			//Add new bone weight to shared bone weight list for new mesh
-			foreach (BoneWeight bw in bones) { 
+			foreach (BoneWeight bw in boneWeights) { 
 				BoneWeight bw1 = bw; 
 				// Shifts indices by the bones already added, e.g. after a mesh with 5 bones the
 				// next mesh's bone 0 becomes 5.
@@ -40,8 +40,7 @@ public class SkinnedMeshCombiner : MonoBehaviour {
 			boneOffset += smri.bones.Length; 
 
 			//Transforms of Bones with new mesh
-			Transform[] Tbones = smri.bones; 
-			foreach (Transform bone in Tbones) { 
+			foreach (Transform bone in smri.bones) { 
 				boneList.Add(bone); 
 			} 
 
@@ -56,7 +55,7 @@ public class SkinnedMeshCombiner : MonoBehaviour {
 			CombineInstance ci = new CombineInstance(); 
 			ci.mesh = smri.sharedMesh; 
 			// Each mesh's vertex count, used below to pick the atlas rect for its vertices.
-			vertexOffsets[i] = ci.mesh.vertexCount; 
+			vertexCounts[i] = ci.mesh.vertexCount; 
 			ci.transform = transform.worldToLocalMatrix * smri.transform.localToWorldMatrix; 
 			combineInstanceList.Add(ci); 
 			// Destroy is deferred to the end of the frame, so the shared meshes are still readable
@@ -95,8 +94,8 @@ public class SkinnedMeshCombiner : MonoBehaviour {
 		// Remaps each vertex's 0 to 1 UV into the atlas rect of its source mesh, using the stored
 		// vertex counts.
 		for (int j = 0 ; j < updatedUVs.Length; j++) { 
-			if (j >= vertexOffsets[h] + lastVertexOffset) { 
-				lastVertexOffset += vertexOffsets[h]; 
+			if (j >= vertexCounts[h] + lastVertexOffset) { 
+				lastVertexOffset += vertexCounts[h]; 
 				h++; 
 			} 
 			updatedUVs[j].x = Mathf.Lerp(packingResult[h].xMin, packingResult[h].xMax, atlasUVs[j].x); 
