@@ -287,7 +287,7 @@ public class Entity : MonoBehaviour
 		}
 	}
 
-	public virtual void SetNextPath (Vector3 currenPathPos)
+	public virtual void SetNextPath (Vector3 currentPathPos)
 	{
 	}
 	#endregion

@@ -1,4 +1,4 @@
-// The main menu's jobs: start, settings, gift, characters, leaderboard, message widget, restore purchases.
+// The main menu: start, settings, gift, characters, leaderboard, message widget, restore purchases.
 using System;
 using System.IO;
 using System.Linq;
